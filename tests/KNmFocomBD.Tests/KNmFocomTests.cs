@@ -45,11 +45,15 @@ namespace KNmFocomBD.Tests
         [Fact]
         public void ProgramLogin()
         {
-            Conectar();
+            KNmFocom lConectado = Conectar();
             KNmFocom lFocom = new KNmFocom();
             lFocom.Set_Appserver("localhost:8091", "KNmFocomWCF");
             Assert.Equal(1, lFocom.ProgramLogin(new object[] { "ana", "" }, out g_dataOUT, out g_txtError));
             Assert.Equal("Usuario o clave inválidos", g_txtError);
+            g_host.Close();
+            g_host = ServidorKNmFocom.AbrirServidor(8091);
+            Assert.Equal(1, lConectado.ProgramLogin(new object[] { "ana", "clave" }, out g_dataOUT, out g_txtError));
+            Assert.NotEmpty(g_txtError);
         }
 
         [Fact]
