@@ -10,7 +10,7 @@ namespace KNmFocomBD
     [ComVisible(true), Guid("1B184D62-A832-4F81-AA2E-CA2BFD5F90EB")]
     public interface IKNmFocom
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -34,7 +34,7 @@ namespace KNmFocomBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA, g_valueB;
+        string g_servidor, g_servicio;
 
         public KNmFocom()
         {
@@ -45,7 +45,7 @@ namespace KNmFocomBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out  g_Txterror) == 1)
                 throw new COMException(g_Txterror);
 
@@ -53,11 +53,11 @@ namespace KNmFocomBD
 
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com =  new ServiceWrapper<IKNmFocomWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
+            com =  new ServiceWrapper<IKNmFocomWCF>(pStServidor, pStServicio).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
