@@ -330,9 +330,9 @@ namespace KNmFocomBD
                 object[] p_data = (object[])p_data_in;
 
                 object[] l_data;
-                int l_date_int = com.ProgramLogin(p_data, out l_data, out p_txtError);
+                int l_resultado = com.ProgramLogin(p_data, out l_data, out p_txtError);
                 p_data_out = l_data;
-                return l_date_int;
+                return l_resultado;
             }
             catch (FaultException ex)
             {
@@ -373,9 +373,9 @@ namespace KNmFocomBD
             {
 
                 object[] l_data;
-                int l_date_int = com.Generic(p_data_in, out l_data);
+                int l_resultado = com.Generic(p_data_in, out l_data);
                 pDataOUT = l_data;
-                return l_date_int;
+                return l_resultado;
             }
             catch (FaultException ex)
             {
