@@ -480,8 +480,7 @@ namespace KNmFocomBD
             try
             {
                 object[] lData = (object[])pDataIN;
-                int lnResultado = com.GenerarRMT(lData);
-                return lnResultado;
+                return com.GenerarRMT(lData);
             }
             catch (FaultException ex)
             {
